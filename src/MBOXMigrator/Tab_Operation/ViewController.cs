@@ -185,13 +185,13 @@ namespace MacMBoxExport
                     iExportType = 0;
                     break;
                 case "EML":
-                    iExportType = 2;
+                    iExportType = 1;
                     break;
                 case "EMLX":
-                    iExportType = 3;
+                    iExportType = 2;
                     break;
                 case "MSG":
-                    iExportType = 1;
+                    iExportType = 3;
                     break;
                 case "HTML":
                     iExportType = 4;
