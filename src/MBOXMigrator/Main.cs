@@ -113,6 +113,11 @@ namespace MacMBoxExport
                     return 1;
                 }
             }
+            if (controller.inputListFin.Count == 0)
+            {
+                Console.WriteLine("No mbox file found.");
+                return 1;
+            }
 
             // Convert
             controller.GetSelectedExportType();

@@ -212,6 +212,19 @@ namespace MacMBoxExport
             return strName;
         }
 
+        // The path itself when no file stands there, else with "_1", "_2"... before its extension.
+        static string GetUniqueFilePath(string strPath)
+        {
+            string strName = Path.Combine(Path.GetDirectoryName(strPath), Path.GetFileNameWithoutExtension(strPath));
+            int count = 1;
+            while (File.Exists(strPath))
+            {
+                strPath = strName + "_" + count.ToString() + Path.GetExtension(strPath);
+                count++;
+            }
+            return strPath;
+        }
+
         public string GetSavingName(Aspose.Email.Mapi.MapiMessage mapiMessage, Aspose.Email.MailMessage msg, int index)
         {
             if (msg.Subject.Length == 0)
@@ -233,7 +246,7 @@ namespace MacMBoxExport
                     strAttachments += attchmentName + ";";
                     try
                     {
-                        att.Save(strAttachmentsPath + "/" + GetValidFileName(attchmentName));
+                        att.Save(GetUniqueFilePath(strAttachmentsPath + "/" + GetValidFileName(attchmentName)));
                     }
                     catch (Exception ex)
                     {

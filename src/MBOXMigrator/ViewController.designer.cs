@@ -17,6 +17,7 @@ namespace MacMBoxExport
 
         public override void LoadView()
         {
+            View = new NSView();
             PopupExportType = new NSPopUpButton();
             PopupExportType.AddItems(new string[] { "PST", "EML", "EMLX", "MSG", "HTML", "MHT", "CSV", "PDF", "Thunderbird", "IMAP" });
             Tab1BusyCursor = new NSProgressIndicator();
@@ -26,6 +27,10 @@ namespace MacMBoxExport
             BackButton = new NSButton() { Title = "Back" };
             StopButton = new NSButton() { Title = "Stop" };
             XButton = new NSButton() { Title = "X" };
+            foreach (NSView control in new NSView[] { PopupExportType, Tab1BusyCursor, FirstProgressBar, Tab4ProgressBar, Tab4StatusText, BackButton, StopButton, XButton })
+            {
+                View.AddSubview(control);
+            }
         }
     }
 }

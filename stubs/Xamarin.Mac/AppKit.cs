@@ -1,6 +1,7 @@
 // Stand-in for Xamarin.Mac's AppKit namespace (the macOS host is not rebuilt here):
-// the controls only hold their state; an alert and a text field print what they show
-// to standard output, and an alert answers with its first button.
+// the controls only hold their state; View asks LoadView to make the view, as AppKit does;
+// an alert and a text field print what they show to standard output, and an alert answers
+// with its first button.
 using System;
 using System.Collections.Generic;
 using Foundation;
@@ -16,7 +17,16 @@ namespace AppKit
 
     public class NSView : NSObject
     {
+        readonly List<NSView> subviews = new List<NSView>();
+
         public bool Hidden { get; set; }
+
+        public NSView[] Subviews => subviews.ToArray();
+
+        public void AddSubview(NSView aView)
+        {
+            subviews.Add(aView);
+        }
     }
 
     public class NSViewController : NSObject
@@ -29,12 +39,12 @@ namespace AppKit
             {
                 if (view == null)
                 {
-                    view = new NSView();
                     LoadView();
                     ViewDidLoad();
                 }
                 return view;
             }
+            set { view = value; }
         }
 
         public virtual void LoadView()

@@ -9,12 +9,14 @@ namespace MBOXMigrator.Tests
         const string HtmlWithReport = "MIME-Version: 1.0\nContent-Type: multipart/mixed; boundary=\"XX\"\n";
         const string HtmlWithReportBody = "--XX\nContent-Type: text/html; charset=utf-8\n\n<p>See the <b>report</b> &amp; reply.</p>\n"
             + "--XX\nContent-Type: text/plain; name=\"report.txt\"\nContent-Disposition: attachment; filename=\"report.txt\"\n\nQ3 numbers: 42\n--XX--";
+        const string PlanBody = "--XX\nContent-Type: text/plain\n\nPlan body\n"
+            + "--XX\nContent-Type: text/plain; name=\"report.txt\"\nContent-Disposition: attachment; filename=\"report.txt\"\n\nQ4 numbers: 7\n--XX--";
 
         static string ThreeMails(Sandbox box)
         {
             return box.Mbox("mail/a.mbox", Sandbox.Mail("Plain hello", "Hello Bob")
                 + Sandbox.Mail("Report", HtmlWithReportBody, HtmlWithReport)
-                + Sandbox.Mail("Q3/Q4: the \"plan\"", "Plan body", "Cc: Carol <carol@example.com>\n"));
+                + Sandbox.Mail("Q3/Q4: the \"plan\"", PlanBody, "Cc: Carol <carol@example.com>\n" + HtmlWithReport));
         }
 
         static string Convert(Sandbox box, string type)
@@ -65,6 +67,7 @@ namespace MBOXMigrator.Tests
             Assert.Contains("<b>Cc : &quot;Carol&quot; &lt;carol@example.com&gt;</b>", File.ReadAllText(folder + "Q3_Q4_ the _plan_.html"));
             Assert.Contains("Hello Bob", File.ReadAllText(folder + "Plain hello.html"));
             Assert.Equal("Q3 numbers: 42", File.ReadAllText(folder + "Attachments/report.txt").Trim());
+            Assert.Equal("Q4 numbers: 7", File.ReadAllText(folder + "Attachments/report_1.txt").Trim());
         }
 
         [Fact]
@@ -77,7 +80,7 @@ namespace MBOXMigrator.Tests
             Assert.Equal("multipart/related", mht.Body.ContentType.MimeType);
             Assert.Contains("See the <b>report</b>", mht.HtmlBody);
             Assert.Equal(3, Directory.GetFiles(folder, "*.mht").Length);
-            Assert.True(File.Exists(folder + "Attachments/report.txt"));
+            Assert.True(File.Exists(folder + "Attachments/report_1.txt"));
         }
 
         [Fact]
@@ -93,7 +96,7 @@ namespace MBOXMigrator.Tests
             Assert.Equal(new[] { "Q3/Q4: the \"plan\"", "Plan body" }, fields.Skip(25).Take(2).Select(f => f.Trim()));
             Assert.Equal("\"Carol\" <carol@example.com>", fields[29]);
             Assert.Equal(new[] { "report.txt;", folder + "Attachments" }, fields.Skip(22).Take(2));
-            Assert.True(File.Exists(folder + "Attachments/report.txt"));
+            Assert.True(File.Exists(folder + "Attachments/report_1.txt"));
         }
 
         [Fact]
@@ -105,7 +108,8 @@ namespace MBOXMigrator.Tests
                 + "--XX\nContent-Type: text/plain; name=\"a.txt\"\nContent-Disposition: attachment; filename=\"a.txt\"\n\nalpha\n"
                 + "--XX\nContent-Type: application/octet-stream; name=\"b.bin\"\nContent-Disposition: attachment; filename=\"b.bin\"\nContent-Transfer-Encoding: base64\n\nAAECAw==\n--XX--";
             string longBody = string.Join("\n\n", Enumerable.Range(1, 120).Select(i => "Paragraph " + i + " of the long mail."));
-            string mbox = box.Mbox("mail/a.mbox", Sandbox.Mail("Short", "Short & sweet") + Sandbox.Mail("Long", longBody) + Sandbox.Mail("Files", attachmentsBody, attachments));
+            Directory.CreateDirectory(box.Dest + "/mail/a/Taken.pdf");
+            string mbox = box.Mbox("mail/a.mbox", Sandbox.Mail("Taken") + Sandbox.Mail("Short", "Short & sweet") + Sandbox.Mail("Long", longBody) + Sandbox.Mail("Files", attachmentsBody, attachments));
 
             var (exitCode, output) = box.Run("PDF", box.Dest, mbox);
 
@@ -131,6 +135,7 @@ namespace MBOXMigrator.Tests
                 Assert.Equal(new byte[] { 0, 1, 2, 3 }, files.Single(f => f.Name == "b.bin").Bytes.ToArray());
             }
             Assert.False(Directory.Exists(box.Dir + "/tmp/MBOXConverter"));
+            Assert.Contains("Total Messages Converted : 3/4", box.SavingLog);
         }
     }
 }

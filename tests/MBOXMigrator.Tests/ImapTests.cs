@@ -77,7 +77,7 @@ namespace MBOXMigrator.Tests
         public void Upload_EachMboxIntoItsFolderUnderSyriRa()
         {
             using Sandbox box = new Sandbox();
-            string a = box.Mbox("mail/a.mbox", Sandbox.Mails(2, "A"));
+            string a = box.Mbox("mail/a.mbox", Sandbox.Mail("A 1") + Sandbox.Mail("Too big", string.Concat(Enumerable.Repeat(new string('x', 76) + "\n", 350000))) + Sandbox.Mail("A 2"));
             box.Mbox("tree/Work/Inbox.mbox/mbox", Sandbox.Mails(3, "B"));
 
             var (exitCode, output) = box.Run(new[] { "IMAP", box.Dest, a, box.Dir + "/tree" }.Concat(ImapArgs("upload", "s3cret", server.Port)).ToArray());
@@ -85,6 +85,7 @@ namespace MBOXMigrator.Tests
             Assert.Equal(0, exitCode);
             Assert.Contains("Conversion Complete", output);
             Assert.Contains("Destination Path :  IMAP Server/", box.SavingLog);
+            Assert.Contains("Total Messages Converted : 2/3", box.SavingLog);
             using MailKit.Net.Imap.ImapClient client = server.Login("upload");
             IMailFolder syriRa = client.GetFolder(client.PersonalNamespaces[0]).GetSubfolders().Single(f => f.Name.StartsWith("SyriRa_"));
             IMailFolder folderA = syriRa.GetSubfolder("a.mbox");

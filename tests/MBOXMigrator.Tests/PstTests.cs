@@ -33,12 +33,15 @@ namespace MBOXMigrator.Tests
         public void PstPerFile_OnePstPerMboxWithTheFolderTreeMirrored()
         {
             using Sandbox box = new Sandbox();
+            string locked = box.Mbox("mail/locked.mbox", Sandbox.Mails(1));
             string a = box.Mbox("mail/a.mbox", Sandbox.Mails(2));
             box.Mbox("tree/Work/Inbox.mbox/mbox", Sandbox.Mails(3));
+            using FileStream inUse = new FileStream(locked, FileMode.Open, FileAccess.Read, FileShare.None);
 
-            var (exitCode, _) = box.Run("PST", box.Dest, a, box.Dir + "/tree", "--pst-per-file");
+            var (exitCode, output) = box.Run("PST", box.Dest, locked, a, box.Dir + "/tree", "--pst-per-file");
 
             Assert.Equal(0, exitCode);
+            Assert.Contains(locked + " : 0/0 Skipped\n" + a + " : 2/2 Complete", output);
             Assert.Equal(Enumerable.Repeat("Folder: /a.mbox", 2), FolderLines(box.Dest + "/a.pst"));
             Assert.Equal(Enumerable.Repeat("Folder: /mbox", 3), FolderLines(box.Dest + "/Work/Inbox.mbox/mbox.pst"));
             Assert.Contains("Destination Path : " + box.Dest + "/a.pst", box.SavingLog);

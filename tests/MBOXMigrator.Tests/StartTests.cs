@@ -10,13 +10,13 @@ namespace MBOXMigrator.Tests
         public void Eml_WritesOneFilePerMailUnderTheMboxFolderAndLogsTheRun()
         {
             using Sandbox box = new Sandbox();
-            string mbox = box.Mbox("mail/a.mbox", Sandbox.Mail("First", "Hi\n>From the start\nBye") + Sandbox.Mail("Second") + Sandbox.Mail("Second"));
+            string mbox = box.Mbox("mail/a.mbox", Sandbox.Mail("First", "Hi\n>From the start\nBye") + Sandbox.Mail("Second") + Sandbox.Mail("Second") + Sandbox.Mail(new string('й', 200)));
 
             var (exitCode, output) = box.Run("EML", box.Dest, mbox);
 
             Assert.Equal(0, exitCode);
             string[] files = Directory.GetFiles(box.Dest + "/mail/a").Select(Path.GetFileName).Order(StringComparer.Ordinal).ToArray();
-            Assert.Equal(new[] { "First.eml", "Second.eml", "Second_1.eml" }, files);
+            Assert.Equal(new[] { "4.eml", "First.eml", "Second.eml", "Second_1.eml" }, files);
             MimeKit.MimeMessage first = MimeKit.MimeMessage.Load(box.Dest + "/mail/a/First.eml");
             Assert.Equal("First", first.Subject);
             Assert.Contains("\nFrom the start", first.TextBody);
@@ -24,7 +24,7 @@ namespace MBOXMigrator.Tests
             string log = box.SavingLog;
             Assert.Contains("Saving Type : EML", log);
             Assert.Contains("Path : " + mbox, log);
-            Assert.Contains("Total Messages Converted : 3", log);
+            Assert.Contains("Total Messages Converted : 4/4", log);
             Assert.Contains("Destination Path : " + box.Dest, log);
             Assert.Contains("Conversion completed successfully", log);
         }
@@ -50,13 +50,14 @@ namespace MBOXMigrator.Tests
         {
             using Sandbox box = new Sandbox();
             string empty = box.Mbox("mail/empty.mbox", "");
-            string mbox = box.Mbox("mail/a.mbox", Sandbox.Mails(2));
+            string notes = box.Mbox("mail/notes.mbox", "not an mbox\n");
+            box.Mbox("tree/Work/Inbox.mbox/mbox", Sandbox.Mails(2));
 
-            var (exitCode, output) = box.Run("EML", box.Dest, empty, mbox);
+            var (exitCode, output) = box.Run("EML", box.Dest, empty, notes, box.Dir + "/tree");
 
             Assert.Equal(0, exitCode);
             Assert.Contains(empty + " : 0/0 Skipped", output);
-            Assert.Equal(2, Directory.GetFiles(box.Dest + "/mail/a").Length);
+            Assert.Equal(2, Directory.GetFiles(box.Dest + "/Work/Inbox.mbox/mbox").Length);
             Assert.False(Directory.Exists(box.Dest + "/mail/empty"));
         }
 
@@ -101,6 +102,7 @@ namespace MBOXMigrator.Tests
         {
             ViewController controller = new ViewController();
             _ = controller.View;
+            Assert.Contains(controller.PopupExportType, controller.View.Subviews);
             foreach (string title in new[] { "PST", "EML", "EMLX", "MSG", "HTML", "MHT", "CSV", "PDF", "Thunderbird", "IMAP" })
             {
                 controller.PopupExportType.SelectItem(title);

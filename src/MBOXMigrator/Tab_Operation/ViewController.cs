@@ -315,6 +315,8 @@ namespace MacMBoxExport
             {
                 string strErrorLog = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + strErrorLog + " in GetTotalMailsCount1 func");
+                if (filestream != null)
+                    filestream.Close();
                 iTotalMailCount = 0;
                 return;
             }

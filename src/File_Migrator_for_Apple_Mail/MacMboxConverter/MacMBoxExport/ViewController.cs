@@ -207,7 +207,7 @@ namespace MacMBoxExport
                                     fileNo = 1;
                                     while (System.IO.File.Exists(destPath))
                                     {
-                                        destPath = strDestFilePath + "/" + SavingFileName + "_" + fileNo.ToString() + ".pst";
+                                        destPath = strDestFilePath + "/" + RootFolderTemp + "/" + SavingFileName + "_" + fileNo.ToString() + ".pst";
                                         fileNo++;
                                     }
 
@@ -355,6 +355,11 @@ namespace MacMBoxExport
                             if (fileStream != null)
                                 fileStream.Close();
 
+                            TotMailCountList.Insert(iFileCount, 0);
+                            TotExportedCountList.Insert(iFileCount, 0);
+                            ExportedStatusList.Insert(iFileCount, "Skipped");
+                            iFileCount++;
+                            iFileCountForDispaly++;
                             continue;
                         }
 
@@ -386,6 +391,7 @@ namespace MacMBoxExport
                             if (reader != null)
                                 reader.Dispose();
                             fileStream.Close();
+                            iFileCount++;
                             continue;
                         }
 
@@ -659,7 +665,7 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread17-1");
 
 
-                                    if (iTotalMailCount - iExportedMailCount <= 0)
+                                    if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                     {
                                         msg = null;
                                         break;
@@ -931,6 +937,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread25");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -970,6 +981,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread27");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -1084,7 +1098,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".eml";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".eml";
                                         }
 
                                     }
@@ -1094,7 +1108,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread29");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".eml";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".eml";
                                     }
 
 
@@ -1143,7 +1157,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread32");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -1376,6 +1390,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread39");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -1410,6 +1429,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread41");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -1521,7 +1543,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".emlx";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".emlx";
                                         }
 
                                     }
@@ -1531,7 +1553,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread43");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".emlx";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".emlx";
                                     }
 
 
@@ -1579,7 +1601,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread46");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -1811,6 +1833,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread52");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -1845,6 +1872,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread54");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -1955,7 +1985,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".msg";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".msg";
                                         }
 
                                     }
@@ -1965,7 +1995,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread56");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".msg";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".msg";
                                     }
 
 
@@ -2015,7 +2045,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread59");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -2260,6 +2290,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread67");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -2295,6 +2330,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread69");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -2405,7 +2443,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".html";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".html";
                                         }
 
                                     }
@@ -2415,7 +2453,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread71");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".html";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".html";
                                     }
 
 
@@ -2496,7 +2534,7 @@ namespace MacMBoxExport
                                                 attchmentName = attchmentName.Replace('\t', '_');
                                                 attchmentName = attchmentName.Replace('\n', '_');
 
-                                                string path1 = destFullPathAttachments + "/" + attchmentName;
+                                                string path1 = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
 
                                                 att.Save(path1);
                                             }
@@ -2654,7 +2692,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread84");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -2897,6 +2935,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread93");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -2933,6 +2976,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread95");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -3043,7 +3089,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".mht";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".mht";
                                         }
                                     }
                                     catch (Exception ex)
@@ -3052,7 +3098,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread97");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".mht";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".mht";
                                     }
 
 
@@ -3102,7 +3148,7 @@ namespace MacMBoxExport
                                                 attchmentName = attchmentName.Replace('\t', '_');
                                                 attchmentName = attchmentName.Replace('\n', '_');
 
-                                                string path1 = destFullPathAttachments + "/" + attchmentName;
+                                                string path1 = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
 
                                                 att.Save(path1);
                                             }
@@ -3146,7 +3192,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread101");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -3395,6 +3441,11 @@ namespace MacMBoxExport
                         {
                             string err = string.Format("{0} exception caught", ex);
                             Log.WriteErrorLog(" " + err + " in VC.Thread109");
+                            TotMailCountList.Insert(iFileCount, 0);
+                            TotExportedCountList.Insert(iFileCount, 0);
+                            ExportedStatusList.Insert(iFileCount, "Skipped");
+                            iFileCount++;
+                            iFileCountForDispaly++;
                             continue;
                         }
 
@@ -3431,6 +3482,9 @@ namespace MacMBoxExport
                         {
                             string err = string.Format("{0} exception caught", ex);
                             Log.WriteErrorLog(" " + err + " in VC.Thread111");
+                            reader.Dispose();
+                            fileStream.Close();
+                            iFileCount++;
                             continue;
                         }
                         
@@ -3548,7 +3602,7 @@ namespace MacMBoxExport
                                     string err = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + err + " in VC.Thread117");
 
-                                    if (iTotalMailCount - iExportedMailCount <= 0)
+                                    if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                     {
                                         msg = null;
                                         break;
@@ -3826,6 +3880,11 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread124");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
+                                iFileCount++;
+                                iFileCountForDispaly++;
                                 continue;
                             }
 
@@ -3861,6 +3920,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread126");
+                                reader.Dispose();
+                                fileStream.Close();
+                                iFileCount++;
                                 continue;
                             }
                             
@@ -3972,7 +4034,7 @@ namespace MacMBoxExport
                                         {
                                             int count2 = iExportedMailCount;
                                             count2++;
-                                            SavingFileName = strDestFilePath + "/" + strExtension + "/" + count2.ToString() + ".html";
+                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".html";
                                         }
 
                                     }
@@ -3982,7 +4044,7 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread128");
                                         int count1 = iExportedMailCount;
                                         count1++;
-                                        SavingFileName = strDestFilePath + "/" + strExtension + "/" + count1.ToString() + ".html";
+                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".html";
                                     }
 
 
@@ -4117,7 +4179,7 @@ namespace MacMBoxExport
                                             attchmentName = attchmentName.Replace('\t', '_');
                                             attchmentName = attchmentName.Replace('\n', '_');
 
-                                            string path1 = tempDirPath + "/" + attchmentName;
+                                            string path1 = GetUniqueFilePath(tempDirPath + "/" + attchmentName);
 
                                             att.Save(path1);
 
@@ -4323,13 +4385,16 @@ namespace MacMBoxExport
                                                     string err = string.Format("{0} exception caught", ex);
                                                     Log.WriteErrorLog(" " + err + " in VC.Thread144");
 
+                                                    pdfDocument.Close();
+                                                    if (stream != null)
+                                                        stream.Close();
                                                     msg = reader.ReadNextMessage();
                                                     msg.BodyEncoding = Encoding.UTF8;
                                                     if (System.IO.File.Exists(SavingFileName))
                                                     {
                                                         System.IO.File.Delete(SavingFileName);
                                                     }
-
+                                                    continue;
                                                 }
 
 
@@ -4384,7 +4449,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread147");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
@@ -4675,9 +4740,7 @@ namespace MacMBoxExport
                                                                             MboxWriter.Dispose();
                                                                         BeginInvokeOnMainThread(() => MboxErrorAlert());
 
-                                                                        iFileCount++;
-                                                                        iFileCountForDispaly++;
-                                                                        continue;
+                                                                        throw;
                                                                     }
                                                                 }
                                                                 else
@@ -4695,9 +4758,7 @@ namespace MacMBoxExport
                                                         {
                                                             string err = string.Format("{0} exception caught", ex);
                                                             Log.WriteErrorLog(" " + err + " in VC.Thread156");
-                                                            iFileCount++;
-                                                            iFileCountForDispaly++;
-                                                            continue;
+                                                            throw;
                                                         }
                                                     }
 
@@ -4709,6 +4770,9 @@ namespace MacMBoxExport
                                         {
                                             string err = string.Format("{0} exception caught", ex);
                                             Log.WriteErrorLog(" " + err + " in VC.Thread157");
+                                            TotMailCountList.Insert(iFileCount, 0);
+                                            TotExportedCountList.Insert(iFileCount, 0);
+                                            ExportedStatusList.Insert(iFileCount, "Skipped");
                                             iFileCount++;
                                             iFileCountForDispaly++;
                                             continue;
@@ -4751,6 +4815,9 @@ namespace MacMBoxExport
                                 {
                                     string err = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + err + " in VC.Thread159");
+                                    TotMailCountList.Insert(iFileCount, 0);
+                                    TotExportedCountList.Insert(iFileCount, 0);
+                                    ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
                                     iFileCountForDispaly++;
                                     continue;
@@ -4789,6 +4856,8 @@ namespace MacMBoxExport
                                 {
                                     string err = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + err + " in VC.Thread161");
+                                    reader.Dispose();
+                                    fileStream.Close();
                                     iFileCount++;
                                     continue;
                                 }
@@ -4886,7 +4955,7 @@ namespace MacMBoxExport
                                             string err = string.Format("{0} exception caught", ex);
                                             Log.WriteErrorLog(" " + err + " in VC.Thread167");
 
-                                            if (iTotalMailCount - iExportedMailCount <= 0)
+                                            if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                             {
                                                 msg = null;
                                                 break;
@@ -5208,6 +5277,9 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread177");
+                                TotMailCountList.Insert(iFileCount, 0);
+                                TotExportedCountList.Insert(iFileCount, 0);
+                                ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
                                 iFileCountForDispaly++;
                                 continue;
@@ -5245,6 +5317,8 @@ namespace MacMBoxExport
                             {
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread179");
+                                reader.Dispose();
+                                fileStream.Close();
                                 iFileCount++;
                                 continue;
                             }
@@ -5375,7 +5449,7 @@ namespace MacMBoxExport
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread184");
 
-                                        if (iTotalMailCount - iExportedMailCount <= 0)
+                                        if (msg == null || iTotalMailCount - iExportedMailCount <= 0)
                                         {
                                             msg = null;
                                             break;
