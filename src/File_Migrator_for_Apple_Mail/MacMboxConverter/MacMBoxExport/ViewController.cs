@@ -162,12 +162,12 @@ namespace MacMBoxExport
                                 int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                 if (RootIndex != -1)
                                 {
-                                    string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                    RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                    string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                    RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                        RootFolderTemp = RootFolderTemp1;
+                                        ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                        RootFolderTemp = ParentFolder;
                                     }
 
 
@@ -265,7 +265,7 @@ namespace MacMBoxExport
 
                         if (bSelectedChcekBox1Val == false)
                         {
-                            #region Folder Creation for single psf file
+                            #region Folder Creation for single pst file
 
                             try
                             {
@@ -854,12 +854,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -1142,14 +1142,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread31");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                         
                                     }
                                     catch (Exception ex)
@@ -1306,12 +1306,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -1587,14 +1587,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread45");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
@@ -1748,12 +1748,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -2031,14 +2031,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread58");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
@@ -2194,12 +2194,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -2475,7 +2475,7 @@ namespace MacMBoxExport
 
 
 
-                                    byte[] fileData1 = System.IO.File.ReadAllBytes(SavingFileName);
+                                    byte[] fileData = System.IO.File.ReadAllBytes(SavingFileName);
 
                                     string strAttachments = string.Empty;
                                     string strDate = string.Empty;
@@ -2534,9 +2534,9 @@ namespace MacMBoxExport
                                                 attchmentName = attchmentName.Replace('\t', '_');
                                                 attchmentName = attchmentName.Replace('\n', '_');
 
-                                                string path1 = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
+                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
 
-                                                att.Save(path1);
+                                                att.Save(attachmentPath);
                                             }
 
 
@@ -2649,7 +2649,7 @@ namespace MacMBoxExport
                                     }
 
                                     strBody += "\r\n";
-                                    strBody += System.Text.Encoding.UTF8.GetString(fileData1);
+                                    strBody += System.Text.Encoding.UTF8.GetString(fileData);
 
                                     strBody += "</body></html>";
 
@@ -2678,14 +2678,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread83");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
@@ -2838,12 +2838,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -3148,9 +3148,9 @@ namespace MacMBoxExport
                                                 attchmentName = attchmentName.Replace('\t', '_');
                                                 attchmentName = attchmentName.Replace('\n', '_');
 
-                                                string path1 = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
+                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
 
-                                                att.Save(path1);
+                                                att.Save(attachmentPath);
                                             }
 
 
@@ -3178,14 +3178,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread100");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
@@ -3340,12 +3340,12 @@ namespace MacMBoxExport
                                 int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                 if (RootIndex != -1)
                                 {
-                                    string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                    RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                    string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                    RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                        RootFolderTemp = RootFolderTemp1;
+                                        ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                        RootFolderTemp = ParentFolder;
                                     }
 
 
@@ -3588,14 +3588,14 @@ namespace MacMBoxExport
                                 Log.WriteErrorLog(" " + err + " in VC.Thread116");
                             }
 
-                            bool ErrorFlag2 = true;
-                            while (ErrorFlag2 == true)
+                            bool ErrorFlag = true;
+                            while (ErrorFlag == true)
                             {
                                 try
                                 {
                                     msg = reader.ReadNextMessage();
                                     msg.BodyEncoding = Encoding.UTF8;
-                                    ErrorFlag2 = false;
+                                    ErrorFlag = false;
                                 }
                                 catch (Exception ex)
                                 {
@@ -3798,12 +3798,12 @@ namespace MacMBoxExport
                                     int RootIndex = mboxFile.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                     if (RootIndex != -1)
                                     {
-                                        string RootFolderTemp1 = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
-                                        RootIndex = RootFolderTemp1.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
+                                        string ParentFolder = mboxFile.Remove(RootIndex, mboxFile.Length - RootIndex);
+                                        RootIndex = ParentFolder.LastIndexOf("/", StringComparison.OrdinalIgnoreCase);
                                         if (RootIndex != -1)
                                         {
-                                            RootFolderTemp1 = RootFolderTemp1.Substring(RootIndex + 1, RootFolderTemp1.Length - RootIndex - 1);
-                                            RootFolderTemp = RootFolderTemp1;
+                                            ParentFolder = ParentFolder.Substring(RootIndex + 1, ParentFolder.Length - RootIndex - 1);
+                                            RootFolderTemp = ParentFolder;
                                         }
 
 
@@ -4068,22 +4068,22 @@ namespace MacMBoxExport
 
 
                                     int length = SavingFileName.Length;
-                                    string DLLFileName = "";
+                                    string PdfFileName = "";
                                     try
                                     {                                        
-                                        DLLFileName = SavingFileName.Substring(0, length-4);
-                                        DLLFileName += "pdf";
+                                        PdfFileName = SavingFileName.Substring(0, length-4);
+                                        PdfFileName += "pdf";
 
-                                        if (DLLFileName.Length > 250)
+                                        if (PdfFileName.Length > 250)
                                         {
                                             string SavingFileNameTemp11 = "";
                                             SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            DLLFileName = SavingFileNameTemp11;
-                                            DLLFileName += ".pdf";
+                                            PdfFileName = SavingFileNameTemp11;
+                                            PdfFileName += ".pdf";
                                             count = 0;
-                                            while (System.IO.File.Exists(DLLFileName))
+                                            while (System.IO.File.Exists(PdfFileName))
                                             {
-                                                DLLFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".pdf";
+                                                PdfFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".pdf";
 
                                                 count++;
                                             }
@@ -4105,7 +4105,7 @@ namespace MacMBoxExport
                                     }
 
 
-                                    byte[] fileData1 = System.IO.File.ReadAllBytes(SavingFileName);
+                                    byte[] fileData = System.IO.File.ReadAllBytes(SavingFileName);
 
                                     string strAttachments = string.Empty;
                                     string strDate = string.Empty;
@@ -4179,9 +4179,9 @@ namespace MacMBoxExport
                                             attchmentName = attchmentName.Replace('\t', '_');
                                             attchmentName = attchmentName.Replace('\n', '_');
 
-                                            string path1 = GetUniqueFilePath(tempDirPath + "/" + attchmentName);
+                                            string attachmentPath = GetUniqueFilePath(tempDirPath + "/" + attchmentName);
 
-                                            att.Save(path1);
+                                            att.Save(attachmentPath);
 
                                         }
 
@@ -4297,7 +4297,7 @@ namespace MacMBoxExport
                                         }
 
                                         strBody += "\r\n";
-                                        strBody += System.Text.Encoding.UTF8.GetString(fileData1);
+                                        strBody += System.Text.Encoding.UTF8.GetString(fileData);
                                             
                                         strBody += "</body></html>";
                                         #endregion
@@ -4354,16 +4354,16 @@ namespace MacMBoxExport
                                                 }
 
                                                 //Save the PDF file
-                                                string DLLPath = "";
+                                                string PdfFileNameTemp = "";
                                                 count = 1;
                                                 try
                                                 {
-                                                    length = DLLFileName.Length;
-                                                    DLLPath = DLLFileName.Substring(0, length-4);
+                                                    length = PdfFileName.Length;
+                                                    PdfFileNameTemp = PdfFileName.Substring(0, length-4);
 
-                                                    while (System.IO.File.Exists(DLLFileName))
+                                                    while (System.IO.File.Exists(PdfFileName))
                                                     {
-                                                        DLLFileName = DLLPath + "_" + count.ToString() + ".pdf";
+                                                        PdfFileName = PdfFileNameTemp + "_" + count.ToString() + ".pdf";
 
                                                         count++;
                                                     }
@@ -4377,7 +4377,7 @@ namespace MacMBoxExport
                                                 System.IO.FileStream stream = null;
                                                 try
                                                 {
-                                                    stream = new System.IO.FileStream(DLLFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write);
+                                                    stream = new System.IO.FileStream(PdfFileName, System.IO.FileMode.CreateNew, System.IO.FileAccess.Write);
                                                     pdfDocument.Save(stream);
                                                 }
                                                 catch (Exception ex)
@@ -4407,7 +4407,7 @@ namespace MacMBoxExport
                                                     System.IO.File.Delete(SavingFileName);
                                                 }
 
-                                                #region U1
+                                                #region Update exported count
                                                 iExportedMailCount++;
                                                 try
                                                 {
@@ -4435,14 +4435,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread146");
                                 }
 
-                                bool ErrorFlag22 = true;
-                                while (ErrorFlag22 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag22 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
@@ -4678,7 +4678,7 @@ namespace MacMBoxExport
                                 string label = "";
 
                                 string RootFolderTemp = "";
-                                string destFullPath12 = "";
+                                string destRootPath = "";
                                 string label1 = "";
                                 try
                                 {
@@ -4690,11 +4690,11 @@ namespace MacMBoxExport
                                         {
                                             if (ErrCode == 1)
                                             {
-                                                destFullPath12 = strDestFilePath;
+                                                destRootPath = strDestFilePath;
                                             }
                                             else
                                             {
-                                                destFullPath12 = destFullPath;
+                                                destRootPath = destFullPath;
                                             }
                                             RootFolderTemp = RootFolder[iFileCount];
                                             int RootIndex = mboxFile.IndexOf(RootFolderTemp, StringComparison.CurrentCulture);
@@ -4702,7 +4702,7 @@ namespace MacMBoxExport
                                             {
                                                 RootFolderTemp = mboxFile.Remove(RootIndex, RootFolderTemp.Length + 1);
                                             }
-                                            string destPath = destFullPath12;
+                                            string destPath = destRootPath;
                                             label1 = RootFolderTemp;
                                             string[] subDirs = getSubDirInfo(label1);
                                             if (subDirs != null)
@@ -4710,7 +4710,7 @@ namespace MacMBoxExport
                                                 for (int i = 0; i < subDirs.Length; i++)
                                                 {
                                                     string subDirsTemp = subDirs[i];
-                                                    string destPath12 = destPath;
+                                                    string parentPath = destPath;
                                                     destPath = destPath + "/" + subDirsTemp + ".sbd";
 
                                                     if (System.IO.Directory.Exists(destPath) == false)
@@ -4722,7 +4722,7 @@ namespace MacMBoxExport
                                                     {
                                                         try
                                                         {
-                                                            string fullpath = destPath12 + "/" + subDirsTemp;
+                                                            string fullpath = parentPath + "/" + subDirsTemp;
                                                             if (System.IO.File.Exists(fullpath) == false)
                                                             {
                                                                 if (i == subDirs.Length - 1)
@@ -4941,14 +4941,14 @@ namespace MacMBoxExport
                                         Log.WriteErrorLog(" " + err + " in VC.Thread166");
                                     }
 
-                                    bool ErrorFlag2 = true;
-                                    while (ErrorFlag2 == true)
+                                    bool ErrorFlag = true;
+                                    while (ErrorFlag == true)
                                     {
                                         try
                                         {
                                             msg = reader.ReadNextMessage();
                                             msg.BodyEncoding = Encoding.UTF8;
-                                            ErrorFlag2 = false;
+                                            ErrorFlag = false;
                                         }
                                         catch (Exception ex)
                                         {
@@ -5435,14 +5435,14 @@ namespace MacMBoxExport
                                     Log.WriteErrorLog(" " + err + " in VC.Thread183");
                                 }
 
-                                bool ErrorFlag2 = true;
-                                while (ErrorFlag2 == true)
+                                bool ErrorFlag = true;
+                                while (ErrorFlag == true)
                                 {
                                     try
                                     {
                                         msg = reader.ReadNextMessage();
                                         msg.BodyEncoding = Encoding.UTF8;
-                                        ErrorFlag2 = false;
+                                        ErrorFlag = false;
                                     }
                                     catch (Exception ex)
                                     {
