@@ -1076,14 +1076,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".eml";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".eml";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".eml";
 
                                                 count++;
                                             }
@@ -1096,9 +1095,7 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".eml";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".eml";
                                         }
 
                                     }
@@ -1106,9 +1103,7 @@ namespace MacMBoxExport
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread29");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".eml";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".eml";
                                     }
 
 
@@ -1521,14 +1516,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".emlx";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".emlx";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".emlx";
 
                                                 count++;
                                             }
@@ -1541,9 +1535,7 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".emlx";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".emlx";
                                         }
 
                                     }
@@ -1551,9 +1543,7 @@ namespace MacMBoxExport
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread43");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".emlx";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".emlx";
                                     }
 
 
@@ -1963,14 +1953,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".msg";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".msg";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".msg";
 
                                                 count++;
                                             }
@@ -1983,9 +1972,7 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".msg";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".msg";
                                         }
 
                                     }
@@ -1993,9 +1980,7 @@ namespace MacMBoxExport
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread56");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".msg";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".msg";
                                     }
 
 
@@ -2421,14 +2406,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".html";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".html";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".html";
 
                                                 count++;
                                             }
@@ -2441,9 +2425,7 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".html";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".html";
                                         }
 
                                     }
@@ -2451,9 +2433,7 @@ namespace MacMBoxExport
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread71");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".html";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".html";
                                     }
 
 
@@ -3067,14 +3047,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".mht";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".mht";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".mht";
 
                                                 count++;
                                             }
@@ -3087,18 +3066,14 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".mht";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".mht";
                                         }
                                     }
                                     catch (Exception ex)
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread97");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".mht";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".mht";
                                     }
 
 
@@ -4012,14 +3987,13 @@ namespace MacMBoxExport
 
                                         if (SavingFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            SavingFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            SavingFileName = TruncatedFileName;
                                             SavingFileName += ".html";
                                             count = 0;
                                             while (System.IO.File.Exists(SavingFileName))
                                             {
-                                                SavingFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".html";
+                                                SavingFileName = TruncatedFileName + "_" + count.ToString() + ".html";
 
                                                 count++;
                                             }
@@ -4032,9 +4006,7 @@ namespace MacMBoxExport
                                         }
                                         else
                                         {
-                                            int count2 = iExportedMailCount;
-                                            count2++;
-                                            SavingFileName = destFullPath + "/" + count2.ToString() + ".html";
+                                            SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".html";
                                         }
 
                                     }
@@ -4042,9 +4014,7 @@ namespace MacMBoxExport
                                     {
                                         string err = string.Format("{0} exception caught", ex);
                                         Log.WriteErrorLog(" " + err + " in VC.Thread128");
-                                        int count1 = iExportedMailCount;
-                                        count1++;
-                                        SavingFileName = destFullPath + "/" + count1.ToString() + ".html";
+                                        SavingFileName = destFullPath + "/" + (iExportedMailCount + 1).ToString() + ".html";
                                     }
 
 
@@ -4076,14 +4046,13 @@ namespace MacMBoxExport
 
                                         if (PdfFileName.Length > 250)
                                         {
-                                            string SavingFileNameTemp11 = "";
-                                            SavingFileNameTemp11 = SavingFileName.Remove(250, SavingFileName.Length - 250);
-                                            PdfFileName = SavingFileNameTemp11;
+                                            string TruncatedFileName = SavingFileName.Remove(250, SavingFileName.Length - 250);
+                                            PdfFileName = TruncatedFileName;
                                             PdfFileName += ".pdf";
                                             count = 0;
                                             while (System.IO.File.Exists(PdfFileName))
                                             {
-                                                PdfFileName = SavingFileNameTemp11 + "_" + count.ToString() + ".pdf";
+                                                PdfFileName = TruncatedFileName + "_" + count.ToString() + ".pdf";
 
                                                 count++;
                                             }
@@ -4563,7 +4532,6 @@ namespace MacMBoxExport
 
                                 DateTime dt = DateTime.Now;
                                 string strTime = dt.GetDateTimeFormats()[15];
-                                string strDestFilePathTemp12 = destFullPath;
 
                                 destFullPath = destFullPath + "/" + "SyriRa_" + strTime + ".sbd";
 
@@ -4583,7 +4551,7 @@ namespace MacMBoxExport
                                 {
                                     try
                                     {
-                                        string MboxPath = strDestFilePathTemp12 + "/" + "SyriRa_" + strTime;
+                                        string MboxPath = strThunderbirdPath + "/" + "SyriRa_" + strTime;
                                         try
                                         {
                                             destMBOXfileStream = new System.IO.FileStream(MboxPath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
@@ -4679,7 +4647,6 @@ namespace MacMBoxExport
 
                                 string RootFolderTemp = "";
                                 string destRootPath = "";
-                                string label1 = "";
                                 try
                                 {
                                     label = inputListTab2[iFileCount];
@@ -4703,8 +4670,7 @@ namespace MacMBoxExport
                                                 RootFolderTemp = mboxFile.Remove(RootIndex, RootFolderTemp.Length + 1);
                                             }
                                             string destPath = destRootPath;
-                                            label1 = RootFolderTemp;
-                                            string[] subDirs = getSubDirInfo(label1);
+                                            string[] subDirs = getSubDirInfo(RootFolderTemp);
                                             if (subDirs != null)
                                             {
                                                 for (int i = 0; i < subDirs.Length; i++)
@@ -5079,12 +5045,11 @@ namespace MacMBoxExport
                         {
                             if (inputListFin.Count > 0)
                             {
-                                int IMAPPort1 = 993;
-                                IMAPPort1 = int.Parse(IMAPPort);
+                                int iIMAPPort = int.Parse(IMAPPort);
 
                                 try
                                 {
-                                    imapClient = new Aspose.Email.Clients.Imap.ImapClient(IMAPHost, IMAPPort1, IMAPEmail, IMAPPass);
+                                    imapClient = new Aspose.Email.Clients.Imap.ImapClient(IMAPHost, iIMAPPort, IMAPEmail, IMAPPass);
                                     imapClient.Timeout = 40000;
                                     imapClient.SecurityOptions = Aspose.Email.Clients.SecurityOptions.Auto;
                                 }
