@@ -28,10 +28,10 @@ namespace MacMBoxExport
                     switch (args[i])
                     {
                         case "--pst-per-file":
-                            controller.bSelectedChcekBox1Val = true;
+                            controller.bSelectedCheckBox1Val = true;
                             break;
                         case "--pst-split-mb":
-                            controller.bSelectedChcekBox2Val = true;
+                            controller.bSelectedCheckBox2Val = true;
                             controller.lPSTFileSplitSize = long.Parse(args[++i]) * 1024 * 1024;
                             break;
                         case "--imap-host":

@@ -10,7 +10,7 @@ namespace MacMBoxExport
     {
         public int iExportType = 0;
         public int iFileCount = 0;
-        public int iFileCountForDispaly = 0;
+        public int iFileCountForDisplay = 0;
         public int iTotalMailCount = 0;
         public int iExportedMailCount = 0;
         public double IntermediateProgress = 0;
@@ -24,8 +24,8 @@ namespace MacMBoxExport
         public string strDestFilePath = "";
         public string strDestFilePathTab3 = "";
         public string strDestFilePathForDisplay = "";
-        public bool bSelectedChcekBox1Val = false;
-        public bool bSelectedChcekBox2Val = false;
+        public bool bSelectedCheckBox1Val = false;
+        public bool bSelectedCheckBox2Val = false;
         public long lPSTFileSplitSize = 0;
         public List<string> inputListFin = new List<string>();
         public List<string> inputListTab2 = new List<string>();
@@ -92,7 +92,7 @@ namespace MacMBoxExport
         {
             try
             {
-                Tab4StatusText.StringValue = GetExportStatusString(iFileCountForDispaly - 1);
+                Tab4StatusText.StringValue = GetExportStatusString(iFileCountForDisplay - 1);
             }
             catch (Exception ex)
             {
@@ -127,7 +127,7 @@ namespace MacMBoxExport
 
         public void UpdateProgressBar()
         {
-            Tab4ProgressBar.DoubleValue = iFileCountForDispaly * ProgressValue;
+            Tab4ProgressBar.DoubleValue = iFileCountForDisplay * ProgressValue;
         }
         #endregion
 
@@ -240,13 +240,13 @@ namespace MacMBoxExport
             string strAttachments = "";
             foreach (Aspose.Email.Mapi.MapiAttachment att in mapiMessage.Attachments)
             {
-                string attchmentName = att.LongFileName ?? att.DisplayName ?? att.FileName ?? "";
-                if (attchmentName.Length > 0)
+                string attachmentName = att.LongFileName ?? att.DisplayName ?? att.FileName ?? "";
+                if (attachmentName.Length > 0)
                 {
-                    strAttachments += attchmentName + ";";
+                    strAttachments += attachmentName + ";";
                     try
                     {
-                        att.Save(GetUniqueFilePath(strAttachmentsPath + "/" + GetValidFileName(attchmentName)));
+                        att.Save(GetUniqueFilePath(strAttachmentsPath + "/" + GetValidFileName(attachmentName)));
                     }
                     catch (Exception ex)
                     {

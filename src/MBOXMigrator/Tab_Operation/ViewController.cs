@@ -277,12 +277,12 @@ namespace MacMBoxExport
         #endregion Show/Hide Busy Cursor
 
         #region Thread Initialization
-        public void ThreadInitializaion()
+        public void ThreadInitialization()
         {
             try
             {
                 iFileCount = 0;
-                iFileCountForDispaly = 0;
+                iFileCountForDisplay = 0;
                 TotMailCountList.Clear();
                 TotExportedCountList.Clear();
                 ExportedStatusList.Clear();
@@ -294,7 +294,7 @@ namespace MacMBoxExport
             catch (Exception ex)
             {
                 string strErrorLog = string.Format("{0} exception caught", ex);
-                Log.WriteErrorLog(" " + strErrorLog + " in ThreadInitializaion func");
+                Log.WriteErrorLog(" " + strErrorLog + " in ThreadInitialization func");
             }
         }
         #endregion

@@ -34,7 +34,7 @@ namespace MacMBoxExport
 
                 Log.WriteLog("Saving Type : " + strExportTypeTemp);
                 Log.WriteLog("\n");
-                ThreadInitializaion();
+                ThreadInitialization();
 
                 Aspose.Email.Storage.Pst.PersonalStorage outPST = null;
                 if (iExportType == 0)
@@ -44,7 +44,7 @@ namespace MacMBoxExport
                     string destPath = "";
                     int fileNo = 1;
                     Aspose.Email.Storage.Pst.FolderInfo folder = null;
-                    if (bSelectedChcekBox1Val == false)
+                    if (bSelectedCheckBox1Val == false)
                     {
                         #region create PST file
 
@@ -110,7 +110,7 @@ namespace MacMBoxExport
                             TotExportedCountList.Insert(iFileCount, 0);
                             ExportedStatusList.Insert(iFileCount, "Skipped");
                             iFileCount++;
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             continue;
                         }
 
@@ -185,7 +185,7 @@ namespace MacMBoxExport
 
                         #endregion
 
-                        if (bSelectedChcekBox1Val == true)
+                        if (bSelectedCheckBox1Val == true)
                         {
                             #region destination file path
 
@@ -263,7 +263,7 @@ namespace MacMBoxExport
 
                         }
 
-                        if (bSelectedChcekBox1Val == false)
+                        if (bSelectedCheckBox1Val == false)
                         {
                             #region Folder Creation for single pst file
 
@@ -359,7 +359,7 @@ namespace MacMBoxExport
                             TotExportedCountList.Insert(iFileCount, 0);
                             ExportedStatusList.Insert(iFileCount, "Skipped");
                             iFileCount++;
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             continue;
                         }
 
@@ -367,7 +367,7 @@ namespace MacMBoxExport
                         {
                             ExportedStatusList.Insert(iFileCount, "InProgress");
                             TotExportedCountList.Insert(iFileCount, 0);
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             if (iTotalMailCount <= 0)
                             {
                                 IntermediateProgressValue = 0;
@@ -407,7 +407,7 @@ namespace MacMBoxExport
                                 }
                             }
 
-                            if (bSelectedChcekBox2Val == true)
+                            if (bSelectedCheckBox2Val == true)
                             {
                                 #region Split PST
 
@@ -429,7 +429,7 @@ namespace MacMBoxExport
                                         outPST.Dispose();
                                     }
 
-                                    if (bSelectedChcekBox1Val == false)
+                                    if (bSelectedCheckBox1Val == false)
                                     {
                                         #region create PST file
 
@@ -533,7 +533,7 @@ namespace MacMBoxExport
                                         #endregion
                                     }
 
-                                    if (bSelectedChcekBox1Val == true)
+                                    if (bSelectedCheckBox1Val == true)
                                     {
                                         #region destination file path
 
@@ -743,13 +743,13 @@ namespace MacMBoxExport
                         {
                             Log.WriteLog("Total Messages Converted : " + iExportedMailCount.ToString() + "/" + iTotalMailCount.ToString());
                         }
-                        if (bSelectedChcekBox1Val == true)
+                        if (bSelectedCheckBox1Val == true)
                         {
                             Log.WriteLog("Destination Path : " + destPath);
                         }
                         Log.WriteLog("\n");
                     }
-                    if (bSelectedChcekBox1Val == false)
+                    if (bSelectedCheckBox1Val == false)
                     {
                         Log.WriteLog("Destination Path : " + destPath);
                     }
@@ -805,7 +805,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -941,7 +941,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -950,7 +950,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -1251,7 +1251,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -1389,7 +1389,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -1398,7 +1398,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -1688,7 +1688,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -1827,7 +1827,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -1836,7 +1836,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -2128,7 +2128,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -2279,7 +2279,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -2288,7 +2288,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -2489,32 +2489,32 @@ namespace MacMBoxExport
                                     {
                                         foreach (Aspose.Email.Mapi.MapiAttachment att in mapiMessage.Attachments)
                                         {
-                                            string attchmentName = string.Empty;
+                                            string attachmentName = string.Empty;
                                             if (att.LongFileName != null)
-                                                attchmentName = att.LongFileName;
+                                                attachmentName = att.LongFileName;
                                             else if (att.DisplayName != null)
-                                                attchmentName = att.DisplayName;
+                                                attachmentName = att.DisplayName;
                                             else if (att.FileName != null)
-                                                attchmentName = att.FileName;
+                                                attachmentName = att.FileName;
 
-                                            if (attchmentName.Length > 0)
+                                            if (attachmentName.Length > 0)
                                             {
-                                                strAttachments += attchmentName;
+                                                strAttachments += attachmentName;
                                                 strAttachments += ";";
 
-                                                attchmentName = attchmentName.Replace(':', '_');
-                                                attchmentName = attchmentName.Replace('*', '_');
-                                                attchmentName = attchmentName.Replace('?', '_');
-                                                attchmentName = attchmentName.Replace('>', '_');
-                                                attchmentName = attchmentName.Replace('<', '_');
-                                                attchmentName = attchmentName.Replace('|', '_');
-                                                attchmentName = attchmentName.Replace('"', '_');
-                                                attchmentName = attchmentName.Replace('\\', '_');
-                                                attchmentName = attchmentName.Replace('/', '_');
-                                                attchmentName = attchmentName.Replace('\t', '_');
-                                                attchmentName = attchmentName.Replace('\n', '_');
+                                                attachmentName = attachmentName.Replace(':', '_');
+                                                attachmentName = attachmentName.Replace('*', '_');
+                                                attachmentName = attachmentName.Replace('?', '_');
+                                                attachmentName = attachmentName.Replace('>', '_');
+                                                attachmentName = attachmentName.Replace('<', '_');
+                                                attachmentName = attachmentName.Replace('|', '_');
+                                                attachmentName = attachmentName.Replace('"', '_');
+                                                attachmentName = attachmentName.Replace('\\', '_');
+                                                attachmentName = attachmentName.Replace('/', '_');
+                                                attachmentName = attachmentName.Replace('\t', '_');
+                                                attachmentName = attachmentName.Replace('\n', '_');
 
-                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
+                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attachmentName);
 
                                                 att.Save(attachmentPath);
                                             }
@@ -2767,7 +2767,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -2919,7 +2919,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -2928,7 +2928,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -3098,32 +3098,32 @@ namespace MacMBoxExport
                                     {
                                         foreach (Aspose.Email.Mapi.MapiAttachment att in mapiMessage.Attachments)
                                         {
-                                            string attchmentName = string.Empty;
+                                            string attachmentName = string.Empty;
                                             if (att.LongFileName != null)
-                                                attchmentName = att.LongFileName;
+                                                attachmentName = att.LongFileName;
                                             else if (att.DisplayName != null)
-                                                attchmentName = att.DisplayName;
+                                                attachmentName = att.DisplayName;
                                             else if (att.FileName != null)
-                                                attchmentName = att.FileName;
+                                                attachmentName = att.FileName;
 
-                                            if (attchmentName.Length > 0)
+                                            if (attachmentName.Length > 0)
                                             {
-                                                strAttachments += attchmentName;
+                                                strAttachments += attachmentName;
                                                 strAttachments += ";";
 
-                                                attchmentName = attchmentName.Replace(':', '_');
-                                                attchmentName = attchmentName.Replace('*', '_');
-                                                attchmentName = attchmentName.Replace('?', '_');
-                                                attchmentName = attchmentName.Replace('>', '_');
-                                                attchmentName = attchmentName.Replace('<', '_');
-                                                attchmentName = attchmentName.Replace('|', '_');
-                                                attchmentName = attchmentName.Replace('"', '_');
-                                                attchmentName = attchmentName.Replace('\\', '_');
-                                                attchmentName = attchmentName.Replace('/', '_');
-                                                attchmentName = attchmentName.Replace('\t', '_');
-                                                attchmentName = attchmentName.Replace('\n', '_');
+                                                attachmentName = attachmentName.Replace(':', '_');
+                                                attachmentName = attachmentName.Replace('*', '_');
+                                                attachmentName = attachmentName.Replace('?', '_');
+                                                attachmentName = attachmentName.Replace('>', '_');
+                                                attachmentName = attachmentName.Replace('<', '_');
+                                                attachmentName = attachmentName.Replace('|', '_');
+                                                attachmentName = attachmentName.Replace('"', '_');
+                                                attachmentName = attachmentName.Replace('\\', '_');
+                                                attachmentName = attachmentName.Replace('/', '_');
+                                                attachmentName = attachmentName.Replace('\t', '_');
+                                                attachmentName = attachmentName.Replace('\n', '_');
 
-                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attchmentName);
+                                                string attachmentPath = GetUniqueFilePath(destFullPathAttachments + "/" + attachmentName);
 
                                                 att.Save(attachmentPath);
                                             }
@@ -3265,7 +3265,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -3420,7 +3420,7 @@ namespace MacMBoxExport
                             TotExportedCountList.Insert(iFileCount, 0);
                             ExportedStatusList.Insert(iFileCount, "Skipped");
                             iFileCount++;
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             continue;
                         }
 
@@ -3429,7 +3429,7 @@ namespace MacMBoxExport
                             TotMailCountList.Insert(iFileCount, iTotalMailCount);
                             ExportedStatusList.Insert(iFileCount, "InProgress");
                             TotExportedCountList.Insert(iFileCount, 0);
-                            iFileCountForDispaly++;
+                            iFileCountForDisplay++;
                             if (iTotalMailCount <= 0)
                             {
                                 IntermediateProgressValue = 0;
@@ -3722,7 +3722,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -3859,7 +3859,7 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -3868,7 +3868,7 @@ namespace MacMBoxExport
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 if (iTotalMailCount <= 0)
                                 {
                                     IntermediateProgressValue = 0;
@@ -4121,34 +4121,34 @@ namespace MacMBoxExport
                                     {
                                         foreach (Aspose.Email.Mapi.MapiAttachment att in mapiMessage.Attachments)
                                         {
-                                            string attchmentName = string.Empty;
+                                            string attachmentName = string.Empty;
                                             if (att.LongFileName != null)
-                                                attchmentName = att.LongFileName;
+                                                attachmentName = att.LongFileName;
                                             else if (att.DisplayName != null)
-                                                attchmentName = att.DisplayName;
+                                                attachmentName = att.DisplayName;
                                             else if (att.FileName != null)
-                                                attchmentName = att.FileName;
+                                                attachmentName = att.FileName;
 
-                                            if (attchmentName.Length > 0)
+                                            if (attachmentName.Length > 0)
                                             {
-                                                strAttachments += attchmentName;
+                                                strAttachments += attachmentName;
                                                 strAttachments += "; ";
                                             }
 
 
-                                            attchmentName = attchmentName.Replace(':', '_');
-                                            attchmentName = attchmentName.Replace('*', '_');
-                                            attchmentName = attchmentName.Replace('?', '_');
-                                            attchmentName = attchmentName.Replace('>', '_');
-                                            attchmentName = attchmentName.Replace('<', '_');
-                                            attchmentName = attchmentName.Replace('|', '_');
-                                            attchmentName = attchmentName.Replace('"', '_');
-                                            attchmentName = attchmentName.Replace('\\', '_');
-                                            attchmentName = attchmentName.Replace('/', '_');
-                                            attchmentName = attchmentName.Replace('\t', '_');
-                                            attchmentName = attchmentName.Replace('\n', '_');
+                                            attachmentName = attachmentName.Replace(':', '_');
+                                            attachmentName = attachmentName.Replace('*', '_');
+                                            attachmentName = attachmentName.Replace('?', '_');
+                                            attachmentName = attachmentName.Replace('>', '_');
+                                            attachmentName = attachmentName.Replace('<', '_');
+                                            attachmentName = attachmentName.Replace('|', '_');
+                                            attachmentName = attachmentName.Replace('"', '_');
+                                            attachmentName = attachmentName.Replace('\\', '_');
+                                            attachmentName = attachmentName.Replace('/', '_');
+                                            attachmentName = attachmentName.Replace('\t', '_');
+                                            attachmentName = attachmentName.Replace('\n', '_');
 
-                                            string attachmentPath = GetUniqueFilePath(tempDirPath + "/" + attchmentName);
+                                            string attachmentPath = GetUniqueFilePath(tempDirPath + "/" + attachmentName);
 
                                             att.Save(attachmentPath);
 
@@ -4624,7 +4624,7 @@ namespace MacMBoxExport
                                         TotExportedCountList.Insert(iFileCount, 0);
                                         ExportedStatusList.Insert(iFileCount, "Skipped");
                                         iFileCount++;
-                                        iFileCountForDispaly++;
+                                        iFileCountForDisplay++;
                                         continue;
                                     }
 
@@ -4636,7 +4636,7 @@ namespace MacMBoxExport
                                     string err = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + err + " in VC.Thread154");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
                                 #endregion
@@ -4740,7 +4740,7 @@ namespace MacMBoxExport
                                             TotExportedCountList.Insert(iFileCount, 0);
                                             ExportedStatusList.Insert(iFileCount, "Skipped");
                                             iFileCount++;
-                                            iFileCountForDispaly++;
+                                            iFileCountForDisplay++;
                                             continue;
                                         }
 
@@ -4753,7 +4753,7 @@ namespace MacMBoxExport
                                     string err = string.Format("{0} exception caught", ex);
                                     Log.WriteErrorLog(" " + err + " in VC.Thread158");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -4785,13 +4785,13 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
                                 try
                                 {
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                     ExportedStatusList.Insert(iFileCount, "InProgress");
                                     TotExportedCountList.Insert(iFileCount, 0);
@@ -5156,7 +5156,7 @@ namespace MacMBoxExport
                                     TotExportedCountList.Insert(iFileCount, 0);
                                     ExportedStatusList.Insert(iFileCount, "Skipped");
                                     iFileCount++;
-                                    iFileCountForDispaly++;
+                                    iFileCountForDisplay++;
                                     continue;
                                 }
 
@@ -5168,7 +5168,7 @@ namespace MacMBoxExport
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread175");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -5204,7 +5204,7 @@ namespace MacMBoxExport
                                 string err = string.Format("{0} exception caught", ex);
                                 Log.WriteErrorLog(" " + err + " in VC.Thread76");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
@@ -5246,13 +5246,13 @@ namespace MacMBoxExport
                                 TotExportedCountList.Insert(iFileCount, 0);
                                 ExportedStatusList.Insert(iFileCount, "Skipped");
                                 iFileCount++;
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 continue;
                             }
 
                             try
                             {
-                                iFileCountForDispaly++;
+                                iFileCountForDisplay++;
                                 TotMailCountList.Insert(iFileCount, iTotalMailCount);
                                 ExportedStatusList.Insert(iFileCount, "InProgress");
                                 TotExportedCountList.Insert(iFileCount, 0);
